@@ -69,7 +69,9 @@ namespace ItemDockFix.Tests
         public void Job03_OpeningTheMapGoesBackToPageOne()
         {
             using var s = new Session();
-            s.Run("items 45", "open", "key DownArrow", "close", "open");
+            s.Run("items 45", "open", "key DownArrow");
+            Assert.Equal(1, DockLayout.CurrentPage);
+            s.Run("close", "open");
             Assert.Equal(0, DockLayout.CurrentPage);
             Assert.False(Parked(s, 0));
             Assert.True(Parked(s, 30));
@@ -154,6 +156,8 @@ namespace ItemDockFix.Tests
             Assert.Equal(860f + 8f, at.y, 1);
             s.Run("close");
             Assert.False(label.IsVisible);
+            s.Run("open");
+            Assert.True(label.IsVisible);
         }
 
         [Fact]

@@ -26,6 +26,8 @@ namespace ItemDockFix.Tests
             }
             Directory.SetCurrentDirectory(folder);
             Console.SetOut(output);
+            // The page outlives a plugin's unload; each test starts where a fresh game would.
+            DockLayout.CurrentPage = 0;
             Host = new Host();
         }
 
