@@ -97,11 +97,11 @@ public sealed class Host
         PlayerController player = GameManager.Instance.PrimaryPlayer;
         foreach (PickupObject entry in PickupObjectDatabase.Instance.Objects)
         {
-            PassiveItem passive = entry.GetComponent<PassiveItem>();
             if (count <= 0)
             {
                 break;
             }
+            PassiveItem passive = entry.GetComponent<PassiveItem>();
             if (passive == null || passive.PickupObjectId < 0 || passive.encounterTrackable.SuppressInInventory
                 || player.passiveItems.Exists(p => p.PickupObjectId == passive.PickupObjectId))
             {

@@ -7,14 +7,6 @@ using UnityEngine;
 public enum dfPivotPoint
 {
     TopLeft,
-    TopCenter,
-    TopRight,
-    MiddleLeft,
-    MiddleCenter,
-    MiddleRight,
-    BottomLeft,
-    BottomCenter,
-    BottomRight,
 }
 
 public class dfFontBase

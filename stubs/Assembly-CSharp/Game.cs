@@ -22,7 +22,6 @@ public class GameManager
     public enum GameType
     {
         SINGLE_PLAYER,
-        COOP_2_PLAYER,
     }
 
     public static GameManager Instance { get; set; }
