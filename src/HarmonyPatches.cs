@@ -325,7 +325,7 @@ namespace ItemDockFix
 
         // ------------------------------------------------------------------
         // Icon scaling: the factor is applied to the icon sprites (and their outlines)
-        // after the vanilla scale update. A 1.0 factor returns early so the vanilla
+        // after the vanilla scale update. A 1.0 factor leaves the sprites alone so the vanilla
         // scale is never disturbed.
         private static void UpdateDockItemSpriteScalesPostfix(MinimapUIController __instance)
         {
@@ -333,15 +333,13 @@ namespace ItemDockFix
             {
                 float factor = IconScaleFactor;
                 // A tolerance is used because the factor comes from a float config value.
-                if (Mathf.Abs(factor - 1f) < 0.001f)
+                if (Mathf.Abs(factor - 1f) >= 0.001f)
                 {
-                    return;
+                    // The factor multiplies the scale the sprite has right now. This postfix runs
+                    // right after each vanilla scale update.
+                    ScaleList(GetDockItems(__instance), factor);
+                    ScaleList(Reflect.GetField(__instance, "secondaryDockItems") as List<Tuple<tk2dSprite, PassiveItem>>, factor);
                 }
-
-                // The factor multiplies the scale the sprite has right now. This postfix runs
-                // right after each vanilla scale update.
-                ScaleList(GetDockItems(__instance), factor);
-                ScaleList(Reflect.GetField(__instance, "secondaryDockItems") as List<Tuple<tk2dSprite, PassiveItem>>, factor);
 
                 // Re-arrange once per factor change while the map is open.
                 bool m_active = (bool)Reflect.GetField(__instance, "m_active");

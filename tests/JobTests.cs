@@ -170,6 +170,13 @@ namespace ItemDockFix.Tests
             Assert.Equal(1.1f, SpriteOutlineManager.GetOutlineSprites(icon)[0].scale.x, 3);
             // Laid out after scaling: the three icons stay centred on the panel.
             Assert.Equal(960f, At(s, 1).x, 1);
+            // Set back to 1 while the map is open: the next scale update re-lays the icons.
+            Vector3 slot = At(s, 0);
+            Plugin.IconScale.Value = 1f;
+            s.Ui.UpdateDockItemSpriteScales();
+            Assert.Equal(1f, icon.scale.x, 3);
+            Assert.Equal(slot.x, At(s, 0).x, 1);
+            Assert.Equal(slot.y, At(s, 0).y, 1);
         }
 
         [Fact]
