@@ -123,13 +123,12 @@ namespace BepInEx.Configuration
 
     public class ConfigDescription
     {
+        // The loader writes the description into the config file; this stand-in writes no file.
         public ConfigDescription(string description, AcceptableValueBase acceptableValues = null)
         {
-            Description = description;
             AcceptableValues = acceptableValues;
         }
 
-        public string Description { get; }
         public AcceptableValueBase AcceptableValues { get; }
     }
 
