@@ -143,16 +143,16 @@ namespace ItemDockFix
         }
 
         // Width of a control in MPX, derived from its actual world corners.
-        private static float WidthMPX(dfControl control, float num)
+        private static float WidthMPX(dfControl control, float cellWorld)
         {
-            if (control == null || num <= 0f) return 0f;
+            if (control == null || cellWorld <= 0f) return 0f;
             Vector3[] c = control.GetCorners();
             if (c == null || c.Length < 3) return 0f;
             // Corner 2 is taken as the left edge and corner 1 as the right, so their x difference
             // is the world width. Dividing by world units per MPX converts it to MPX.
-            float handler = (c[1].x - c[2].x) / num;
-            if (float.IsNaN(handler) || float.IsInfinity(handler) || handler <= 0f) return 0f;
-            return handler;
+            float width = (c[1].x - c[2].x) / cellWorld;
+            if (float.IsNaN(width) || float.IsInfinity(width) || width <= 0f) return 0f;
+            return width;
         }
 
         // Usable panel height along the world Y axis, derived the same way.
@@ -171,10 +171,10 @@ namespace ItemDockFix
         private static float BarWidthMPX(MinimapUIController ui)
         {
             if (ui == null || ui.DockPanel == null) return 0f;
-            float num = CellWorldSize(ui.DockPanel);
-            if (num <= 0f) return 0f;
-            float handler = WidthMPX(ui.DockSprite, num);
-            if (handler > 0f && handler > num * 40f) return handler; // sanity: not 0, not absurd
+            float cellWorld = CellWorldSize(ui.DockPanel);
+            if (cellWorld <= 0f) return 0f;
+            float barMPX = WidthMPX(ui.DockSprite, cellWorld);
+            if (barMPX > 0f && barMPX > cellWorld * 40f) return barMPX; // sanity: not 0, not absurd
             return 0f;
         }
 
