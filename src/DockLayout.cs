@@ -138,8 +138,7 @@ namespace ItemDockFix
         private static float CellWorldSize(dfControl panel)
         {
             if (panel == null || Pixelator.Instance == null) return 0f;
-            float scaleMPXPerPixel = panel.PixelsToUnits() * Pixelator.Instance.CurrentTileScale;
-            return scaleMPXPerPixel;
+            return panel.PixelsToUnits() * Pixelator.Instance.CurrentTileScale;
         }
 
         // Width of a control in MPX, derived from its actual world corners.
@@ -229,17 +228,15 @@ namespace ItemDockFix
             float pitchWorld = pitchMPX * cellWorld;
             if (float.IsNaN(pitchWorld) || float.IsInfinity(pitchWorld) || pitchWorld <= 0f) return;
 
-            int   cols  = perRow;
-            float gridW = cols * pitchWorld;
+            float gridW = perRow * pitchWorld;
 
             // Rows stack upward from the panel bottom; half of the unused height becomes the bottom margin.
-            float panelBottom = barDown;
             float panelH  = PanelHeightWorld(ui);
             float unusedH = panelH - rows * pitchWorld;
             if (unusedH < 0f) unusedH = 0f;
             // The bottom margin is half the spare height, but never less than 2 MPX.
             float bottomMargin = Mathf.Max(MinBottomMarginMPX * cellWorld, unusedH * 0.5f);
-            float gridBottom = panelBottom + bottomMargin;
+            float gridBottom = barDown + bottomMargin;
 
             int moved = 0;
             for (int i = 0; i < total; i++)
@@ -261,11 +258,11 @@ namespace ItemDockFix
                     }
 
                     int local = i - start;
-                    int row   = local / cols;
-                    int col   = local % cols;
+                    int row   = local / perRow;
+                    int col   = local % perRow;
 
                     // Row lengths are inferred from this page, so a partial last row remains centered.
-                    int rowLen = Mathf.Min(cols, pageN - row * cols);
+                    int rowLen = Mathf.Min(perRow, pageN - row * perRow);
                     float rowLeft = barCenX - rowLen * pitchWorld * 0.5f;
                     float tx = rowLeft + (col + 0.5f) * pitchWorld;
                     float ty = gridBottom + (row + 0.5f) * pitchWorld;

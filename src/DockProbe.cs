@@ -42,8 +42,7 @@ namespace ItemDockFix
 
             // The dock list is a non-public field. If either the list or the method is not found,
             // a warning is logged and nothing is invoked.
-            object rawList = Reflect.GetField(ui, "dockItems");
-            var items = rawList as List<Tuple<tk2dSprite, PassiveItem>>;
+            var items = Reflect.GetField(ui, "dockItems") as List<Tuple<tk2dSprite, PassiveItem>>;
 
             BindingFlags flags = BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance;
             var method = typeof(MinimapUIController).GetMethod("ArrangeDockItems", flags);
@@ -173,8 +172,7 @@ namespace ItemDockFix
             DescribeControl("ItemPanel_PC", ui.ItemPanel_PC);
             DescribeControl("GrabbyPanel", ui.GrabbyPanel);
 
-            object rawList = Reflect.GetField(ui, "dockItems");
-            var dockItems = rawList as List<Tuple<tk2dSprite, PassiveItem>>;
+            var dockItems = Reflect.GetField(ui, "dockItems") as List<Tuple<tk2dSprite, PassiveItem>>;
             int count = dockItems != null ? dockItems.Count : 0;
             log.LogInfo($"dockItems.Count = {count}");
 

@@ -436,7 +436,7 @@ namespace ItemDockFix
                     continue;
                 }
                 // Only x and y are compared; depth is ignored.
-                Vector3 center = (Vector3)sprite.WorldCenter;
+                Vector3 center = sprite.WorldCenter;
                 float d = Vector2.Distance(new Vector2(center.x, center.y), cursor);
                 if (d < nearestDist)
                 {
