@@ -166,9 +166,9 @@ namespace ItemDockFix
             try
             {
                 // Runs every frame, even with the map closed, so the label can hide itself.
-                bool m_active = (bool)Reflect.GetField(__instance, "m_active");
-                HandleKeyboard(__instance, m_active);
-                PageLabel.Refresh(__instance, m_active);
+                bool mapActive = (bool)Reflect.GetField(__instance, "m_active");
+                HandleKeyboard(__instance, mapActive);
+                PageLabel.Refresh(__instance, mapActive);
             }
             catch (Exception ex)
             {
@@ -342,10 +342,10 @@ namespace ItemDockFix
                 }
 
                 // Re-arrange once per factor change while the map is open.
-                bool m_active = (bool)Reflect.GetField(__instance, "m_active");
+                bool mapActive = (bool)Reflect.GetField(__instance, "m_active");
                 // lastAppliedScale starts at 1, so the first factor other than 1 always triggers
                 // one re-arrange.
-                if (m_active && Mathf.Abs(factor - lastAppliedScale) > 0.001f)
+                if (mapActive && Mathf.Abs(factor - lastAppliedScale) > 0.001f)
                 {
                     lastAppliedScale = factor;
                     DockLayout.Apply(__instance, GetDockItems(__instance), 0);
