@@ -86,15 +86,15 @@ namespace ItemDockFix
             float cellWorld = CellWorldSize(ui != null ? ui.DockPanel : null);
             if (cellWorld <= 0f) return configured;
 
-            float availableMPX = PanelHeightWorld(ui);
-            if (availableMPX <= 0f) return configured;
+            float availableWorld = PanelHeightWorld(ui);
+            if (availableWorld <= 0f) return configured;
 
             float pitchWorld = PitchMPX(ui) * cellWorld;
             if (pitchWorld <= 0f || float.IsNaN(pitchWorld) || float.IsInfinity(pitchWorld)) return configured;
 
             // Two cell sizes of height are held back before counting rows. A panel too short for
             // even one row still yields 1.
-            int verticalRows = Mathf.FloorToInt((availableMPX - 2f * cellWorld) / pitchWorld);
+            int verticalRows = Mathf.FloorToInt((availableWorld - 2f * cellWorld) / pitchWorld);
             if (verticalRows < 1) verticalRows = 1;
             // The result is the smallest of the config value, 8 and what physically fits, and
             // never below 1.
