@@ -179,7 +179,7 @@ namespace ItemDockFix
             // These arrays are indexed by dock slot. A slot with a null sprite keeps a zero centre
             // and zero width, so it is never counted as overlapping.
             var worldCenters = new Vector2[count];
-            var worldWidths = new float[count];
+            var halfWidths = new float[count];
             for (int i = 0; i < count; i++)
             {
                 var t = dockItems[i];
@@ -198,7 +198,7 @@ namespace ItemDockFix
                 worldCenters[i] = worldCenter;
                 // Half the world width of the mesh: local bounds size times the sprite's scale,
                 // halved.
-                worldWidths[i] = 0.5f * meshBounds.size.x * scale.x;
+                halfWidths[i] = 0.5f * meshBounds.size.x * scale.x;
 
                 log.LogInfo(
                     $"  [{i}] name={(passive != null ? passive.name : "?")} id={(passive != null ? passive.PickupObjectId : -1)} " +
@@ -218,7 +218,7 @@ namespace ItemDockFix
                     if (dist < minDist) minDist = dist;
                     // two icons count as overlapping when their centers are closer together than
                     // half the narrower icon's width
-                    float minBoth = Mathf.Min(worldWidths[a], worldWidths[b]);
+                    float minBoth = Mathf.Min(halfWidths[a], halfWidths[b]);
                     if (dist < minBoth) overlapping++;
                 }
             }
