@@ -60,7 +60,7 @@ public sealed class Host
                     Unload();
                     break;
                 case "quit":
-                    Unload();
+                    // Program unloads the plugin once the commands end, by quit or end of input.
                     return false;
                 default:
                     Console.WriteLine("[host] unknown command: " + words[0]);
